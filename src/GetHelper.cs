@@ -17,7 +17,7 @@ namespace Telemetry.Utils.DataServiceUtils.Client.Request
         {
             try
             {
-                var client = new HttpClient();
+                using (var client = new HttpClient())
                 // .Result blocks; a failed request surfaces as an AggregateException, which the
                 // catch below swallows.
                 using (var response = client.GetAsync(uri).Result)
